@@ -42,13 +42,13 @@ namespace TSScanUser
         {
             try 
             {
-                using (RegistryKey dllsurrogateKey = Registry.LocalMachine.OpenSubKey(AppidRootRegPath, true))
+                using (RegistryKey appidRootKey = Registry.LocalMachine.OpenSubKey(AppidRootRegPath, true))
                 {
-                    if (dllsurrogateKey != null)
+                    if (appidRootKey != null)
                     {
                         // DeleteSubKey throws if the key has subkeys or is missing; the exception
                         // is caught and logged, so uninstall continues with the next entry.
-                        dllsurrogateKey.DeleteSubKey(guid);
+                        appidRootKey.DeleteSubKey(guid);
                     }
                 }
             }
@@ -62,11 +62,11 @@ namespace TSScanUser
         {
             try 
             {
-                using (RegistryKey classesKey = Registry.LocalMachine.OpenSubKey(ClsidRegPath + guid, true))
+                using (RegistryKey clsidKey = Registry.LocalMachine.OpenSubKey(ClsidRegPath + guid, true))
                 {
                     // A null key (class not registered under the 32-bit view) throws here and is
                     // only logged, so the surrogate entry is still added afterwards.
-                    classesKey.SetValue("AppID", guid); 
+                    clsidKey.SetValue("AppID", guid); 
                 }
             }
             catch (Exception ex)
@@ -79,11 +79,11 @@ namespace TSScanUser
         {
             try
             {
-                using (RegistryKey classesKey = Registry.LocalMachine.OpenSubKey(ClsidRegPath + guid, true))
+                using (RegistryKey clsidKey = Registry.LocalMachine.OpenSubKey(ClsidRegPath + guid, true))
                 {
                     // DeleteValue throws when AppID is already gone, which is logged like any
                     // other failure.
-                    classesKey.DeleteValue("AppID"); 
+                    clsidKey.DeleteValue("AppID"); 
                 }
             }
             catch (Exception ex)
